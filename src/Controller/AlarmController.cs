@@ -242,7 +242,7 @@ namespace AspectAlarmNotifier.Controller
             {
                 dynamic priority = alarm.priority;
                 bool foundMatch = false;
-                if (target.PriorityComparison == PriorityComparisonEnum.Maximum)
+                if (target.PriorityComparison == PriorityComparisonEnum.GreaterThan)
                 {
                     if (priority > target.Priority)
                     {

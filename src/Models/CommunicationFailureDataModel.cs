@@ -11,7 +11,7 @@ namespace AspectAlarmNotifier.Models
     {
         public AspectTargetModel Target { get; set; } = null;
 
-        private HTTPStatusEnum _communicationFalureStatus = HTTPStatusEnum.Ok;
+        private HTTPStatusEnum _communicationFalureStatus = HTTPStatusEnum.OK;
         public HTTPStatusEnum CommunicationFailureStatus
         {
             get
