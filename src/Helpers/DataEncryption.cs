@@ -50,6 +50,6 @@ namespace AspectAlarmNotifier.Helpers
     private SymmetricAlgorithm _algorithm = DES.Create();
 
     private readonly int _IVLength = 8;
-    private static readonly byte[] _key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+    private static readonly byte[] _key = { 0x3A, 0x71, 0xC4, 0x0E, 0x9B, 0x52, 0xE6, 0x1D };
   }
 }
