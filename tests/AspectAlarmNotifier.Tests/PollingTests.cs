@@ -90,5 +90,15 @@ namespace AspectAlarmNotifier.Tests
             Assert.Equal(expected, AlarmController.Instance.GetAlarmFromSite(target, ref alarms));
             Assert.Empty(alarms);
         }
+
+        [Fact]
+        public void PollReportsAlarmsOfTheWrongFormAsInvalidResponse()
+        {
+            File.WriteAllText(_alarmsFile, @"[ { ""alarmid"": ""not a number"", ""priority"": 90 } ]");
+            var target = Target("localhost", _port, Password);
+            List<AlarmDataModel> alarms = null;
+
+            Assert.Equal(HTTPStatusEnum.InvalidResponse, AlarmController.Instance.GetAlarmFromSite(target, ref alarms));
+        }
     }
 }

@@ -59,18 +59,50 @@ namespace AspectAlarmNotifier.Tests
         }
 
         [Fact]
-        public void SavedSettingsHoldThePasswordEncrypted()
+        public void SnoozeIsEnabledOnlyInTheContinuousSoundModes()
+        {
+            using (var viewModel = new ToastViewModel(Dispatcher.CurrentDispatcher))
+            {
+                SettingsModel.Instance.SoundMode = SoundModeEnum.Continuous_SnoozeNoSound;
+                SettingsModel.Instance.NotifySettingsChanged();
+                Assert.True(viewModel.SnoozeEnabled);
+                Assert.True(viewModel.SnoozeCommand.CanExecute(null));
+
+                SettingsModel.Instance.SoundMode = SoundModeEnum.Once;
+                SettingsModel.Instance.NotifySettingsChanged();
+                Assert.False(viewModel.SnoozeEnabled);
+                Assert.False(viewModel.SnoozeCommand.CanExecute(null));
+            }
+        }
+
+        [Fact]
+        public void SavedSettingsHoldThePasswordEncryptedAndAreReadBackAtTheNextStart()
         {
             var target = new AspectTargetModel { HostName = "settings", Port = 80, User = "operator", EncryptedEditPassword = "plain-secret" };
             SettingsModel.Instance.AspectTargets = new List<AspectTargetModel> { target };
             SettingsModel.Instance.Save();
 
-            string text = File.ReadAllText(_folder.File("Settings.json"));
-            Assert.DoesNotContain("plain-secret", text);
-            var stored = JsonConvert.DeserializeObject<SettingsModel>(text).AspectTargets.Single();
+            Assert.DoesNotContain("plain-secret", File.ReadAllText(_folder.File("Settings.json")));
+
+            // A new application domain has fresh store singletons, as at the next start.
+            var nextStart = AppDomain.CreateDomain("next start", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                nextStart.DoCallBack(ReadBackStoredTarget);
+                Assert.Equal("settings:80 operator plain-secret", nextStart.GetData("target"));
+            }
+            finally
+            {
+                AppDomain.Unload(nextStart);
+            }
+        }
+
+        private static void ReadBackStoredTarget()
+        {
+            var stored = SettingsModel.Instance.AspectTargets.Single();
             using (var encryption = new DataEncryption())
             {
-                Assert.Equal("plain-secret", encryption.Decrypt(stored.Password));
+                AppDomain.CurrentDomain.SetData("target", stored.FriendlyName + " " + stored.User + " " + encryption.Decrypt(stored.Password));
             }
         }
     }
