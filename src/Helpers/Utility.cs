@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 
 namespace AspectAlarmNotifier.Helpers
@@ -24,6 +25,22 @@ namespace AspectAlarmNotifier.Helpers
       instance.Topmost = false;
 
       instance.Focus();
+    }
+
+    /// <summary>
+    /// Keeps one window of each kind: brings the open one to the front, else shows a new one.
+    /// </summary>
+    public static void ShowOrBringToFront<T>(Func<T> create) where T : Window
+    {
+      var open = Application.Current.Windows.OfType<T>().FirstOrDefault();
+      if (open != null)
+      {
+        BringToFront(open);
+      }
+      else
+      {
+        create().Show();
+      }
     }
 
     public static void LaunchWebSite(string url)

@@ -1,5 +1,4 @@
 using AspectAlarmNotifier.Helpers;
-using System;
 using System.Reflection;
 using System.Windows;
 
@@ -7,18 +6,9 @@ namespace AspectAlarmNotifier.Views
 {
     public partial class AboutView : Window
     {
-        private static AboutView _instance;
-
         public static void ShowAbout()
         {
-            if (_instance != null)
-            {
-                Utility.BringToFront(_instance);
-                return;
-            }
-
-            _instance = new AboutView();
-            _instance.Show();
+            Utility.ShowOrBringToFront(() => new AboutView());
         }
 
         private AboutView()
@@ -30,12 +20,6 @@ namespace AspectAlarmNotifier.Views
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
             Close();
-        }
-
-        protected override void OnClosed(EventArgs e)
-        {
-            _instance = null;
-            base.OnClosed(e);
         }
     }
 }

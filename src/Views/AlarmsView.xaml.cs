@@ -13,18 +13,9 @@ namespace AspectAlarmNotifier.Views
     /// </summary>
     public partial class AlarmsView : Window
     {
-        private static AlarmsView _instance;
-
         public static void ShowAlarms()
         {
-            if (_instance != null)
-            {
-                Utility.BringToFront(_instance);
-                return;
-            }
-
-            _instance = new AlarmsView();
-            _instance.Show();
+            Utility.ShowOrBringToFront(() => new AlarmsView());
         }
 
         private AlarmsView()
@@ -64,7 +55,6 @@ namespace AspectAlarmNotifier.Views
         {
             AlarmsModel.Instance.AlarmsChanged -= UpdateAlarms;
             CommunicationFailuresModel.Instance.CommunicationFailuresChanged -= UpdateCommunicationFailures;
-            _instance = null;
             base.OnClosed(e);
         }
     }

@@ -1,7 +1,6 @@
 using AspectAlarmNotifier.Helpers;
 using AspectAlarmNotifier.Models;
 using Newtonsoft.Json;
-using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
@@ -13,18 +12,9 @@ namespace AspectAlarmNotifier.Views
     /// </summary>
     public partial class SettingsView : Window
     {
-        private static SettingsView _instance;
-
         public static void ShowSettings()
         {
-            if (_instance != null)
-            {
-                Utility.BringToFront(_instance);
-                return;
-            }
-
-            _instance = new SettingsView();
-            _instance.Show();
+            Utility.ShowOrBringToFront(() => new SettingsView());
         }
 
         private SettingsView()
@@ -61,12 +51,6 @@ namespace AspectAlarmNotifier.Views
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
-        }
-
-        protected override void OnClosed(EventArgs e)
-        {
-            _instance = null;
-            base.OnClosed(e);
         }
     }
 }
