@@ -43,7 +43,6 @@ namespace AspectAlarmNotifier.Views
             Left = SystemParameters.WorkArea.Right - Width;
             Top = SystemParameters.WorkArea.Bottom - Height;
             Show();
-            Topmost = true;
         }
 
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
