@@ -53,47 +53,54 @@ namespace AspectAlarmNotifier.Controller
                     if (ct.IsCancellationRequested)
                         break;
 
-                    List<AspectTargetModel> targets;
-                    lock (FileStorageSingletonBase<SettingsModel>.Instance.AspectTargets)
+                    try
                     {
-                        targets = FileStorageSingletonBase<SettingsModel>.Instance.AspectTargets.ToList();
-                    }
-
-                    if (++missingTargetCheck >= missingTargetCheckTimeout)
-                    {
-                        missingTargetCheck = 0;
-                        RemoveAlarmsAndFailureForMissingSites(targets, dispatcher);
-                    }
-
-                    foreach (AspectTargetModel target in targets)
-                    {
-                        if (ct.IsCancellationRequested)
-                            break;
-                        target.LastPolled++;
-
-                        if (target.IsPollFlagged)
+                        List<AspectTargetModel> targets;
+                        lock (FileStorageSingletonBase<SettingsModel>.Instance.AspectTargets)
                         {
-                            target.ClearPollFlag();
+                            targets = FileStorageSingletonBase<SettingsModel>.Instance.AspectTargets.ToList();
+                        }
+
+                        if (++missingTargetCheck >= missingTargetCheckTimeout)
+                        {
+                            missingTargetCheck = 0;
+                            RemoveAlarmsAndFailureForMissingSites(targets, dispatcher);
+                        }
+
+                        foreach (AspectTargetModel target in targets)
+                        {
                             if (ct.IsCancellationRequested)
                                 break;
+                            target.LastPolled++;
 
-                            List<AlarmDataModel> alarmsFromAspect = null;
-                            HTTPStatusEnum status = GetAlarmFromSite(target, ref alarmsFromAspect);
-                            if (ct.IsCancellationRequested)
-                                break;
+                            if (target.IsPollFlagged)
+                            {
+                                target.ClearPollFlag();
+                                if (ct.IsCancellationRequested)
+                                    break;
 
-                            if (status == HTTPStatusEnum.OK)
-                            {
-                                UpdateAlarmInformation(target, alarmsFromAspect, dispatcher);
-                            }
-                            else
-                            {
-                                UpdateFailureInfomration(target, status, dispatcher);
+                                List<AlarmDataModel> alarmsFromAspect = null;
+                                HTTPStatusEnum status = GetAlarmFromSite(target, ref alarmsFromAspect);
+                                if (ct.IsCancellationRequested)
+                                    break;
+
+                                if (status == HTTPStatusEnum.OK)
+                                {
+                                    UpdateAlarmInformation(target, alarmsFromAspect, dispatcher);
+                                }
+                                else
+                                {
+                                    UpdateFailureInfomration(target, status, dispatcher);
+                                }
                             }
                         }
                     }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.Message);
+                    }
                 }
-            }, ct);
+            }, ct).Unwrap();
         }
 
         public void Stop()
@@ -301,7 +308,7 @@ namespace AspectAlarmNotifier.Controller
                 dispatcher.Invoke(() =>
                 {
                     FileStorageSingletonBase<CommunicationFailuresModel>.Instance.NotifyCommunicationFailuresChanged();
-                });
+                }, DispatcherPriority.Send, _cancellation.Token);
             }
 
             bool removedAlarms = false;
@@ -324,7 +331,7 @@ namespace AspectAlarmNotifier.Controller
                 dispatcher.Invoke(() =>
                 {
                     FileStorageSingletonBase<AlarmsModel>.Instance.NotifyAlarmsChanged();
-                });
+                }, DispatcherPriority.Send, _cancellation.Token);
             }
         }
 
@@ -371,7 +378,7 @@ namespace AspectAlarmNotifier.Controller
             {
                 FileStorageSingletonBase<CommunicationFailuresModel>.Instance.NotifyCommunicationFailuresChanged();
                 FileStorageSingletonBase<AlarmsModel>.Instance.NotifyAlarmsChanged();
-            });
+            }, DispatcherPriority.Send, _cancellation.Token);
         }
 
         public void UpdateFailureInfomration(AspectTargetModel target, HTTPStatusEnum status, Dispatcher dispatcher)
@@ -401,7 +408,7 @@ namespace AspectAlarmNotifier.Controller
             dispatcher.Invoke(() =>
             {
                 FileStorageSingletonBase<CommunicationFailuresModel>.Instance.NotifyCommunicationFailuresChanged();
-            });
+            }, DispatcherPriority.Send, _cancellation.Token);
         }
     }
 }

@@ -7,6 +7,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using Xunit;
 
 namespace AspectAlarmNotifier.Tests
@@ -99,6 +103,34 @@ namespace AspectAlarmNotifier.Tests
             List<AlarmDataModel> alarms = null;
 
             Assert.Equal(HTTPStatusEnum.InvalidResponse, AlarmController.Instance.GetAlarmFromSite(target, ref alarms));
+        }
+
+        [Fact]
+        public void StopWaitsForThePollInProgress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accepted = new ManualResetEventSlim();
+            bool answered = false;
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    accepted.Set();
+                    Thread.Sleep(1000);
+                    answered = true;
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 401 Unauthorized\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    client.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            SettingsModel.Instance.AspectTargets = new List<AspectTargetModel> { Target("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, Password) };
+
+            AlarmController.Instance.Start(Dispatcher.CurrentDispatcher);
+            Assert.True(accepted.Wait(10000));
+            AlarmController.Instance.Stop();
+
+            Assert.True(answered);
+            listener.Stop();
         }
     }
 }
