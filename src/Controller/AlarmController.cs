@@ -189,9 +189,10 @@ namespace AspectAlarmNotifier.Controller
 
                 try
                 {
-                    Stream stream = request.GetRequestStream();
-                    stream.Write(dataBytes, 0, dataBytes.Length);
-                    stream.Close();
+                    using (Stream stream = request.GetRequestStream())
+                    {
+                        stream.Write(dataBytes, 0, dataBytes.Length);
+                    }
                 }
                 catch(Exception e)
                 {
@@ -219,9 +220,11 @@ namespace AspectAlarmNotifier.Controller
                     return HTTPStatusEnum.RequestFailed;
                 }
 
-                String stringAlarms = new StreamReader(response.GetResponseStream()).ReadToEnd();
-
-                response.Close();
+                String stringAlarms;
+                using (response)
+                {
+                    stringAlarms = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                }
 
                 try
                 {
