@@ -512,12 +512,15 @@ namespace AspectAlarmNotifier.ViewModels
                         // If there are not any failures or alarms...
                         if (!CommunicationFailuresExist && !AlarmsExist)
                         {
+                            // Reset the timer.
+                            mSecCounter = 0;
+
                             // Hide the toast dialog.
                             _dispatcher.Invoke(new Action(() =>
                             {
                                 // Hide the toast dialog.
                                 HideToastDialog.Invoke();
-                            }));
+                            }), DispatcherPriority.Send, ct);
 
                             // Stop any sounds.
                             alertSound.Stop();
@@ -537,7 +540,7 @@ namespace AspectAlarmNotifier.ViewModels
                                 {
                                     // Show the toast dialog.
                                     ShowToastDialog.Invoke();
-                                }));
+                                }), DispatcherPriority.Send, ct);
 
                                 // Check the sound mode.
                                 switch (settings.SoundMode)
@@ -582,15 +585,16 @@ namespace AspectAlarmNotifier.ViewModels
                                 // Reset the flag.
                                 _newSnoozeCommand = false;
 
-                                // Set the snooze flag.
+                                // Set the snooze flag and restart the timer.
                                 Snoozed = true;
+                                mSecCounter = 0;
 
                                 // Hide the toast dialog.
                                 _dispatcher.Invoke(new Action(() =>
                                 {
                                     // Hide the toast dialog.
                                     HideToastDialog.Invoke();
-                                }));
+                                }), DispatcherPriority.Send, ct);
 
                                 // Stop any repeating sounds.
                                 alertSound.Stop();
@@ -620,7 +624,7 @@ namespace AspectAlarmNotifier.ViewModels
                                         {
                                             // Show the toast dialog.
                                             ShowToastDialog.Invoke();
-                                        }));
+                                        }), DispatcherPriority.Send, ct);
 
                                         // Play the sound.
                                         alertSound.Play(settings.SoundFile);
@@ -641,7 +645,7 @@ namespace AspectAlarmNotifier.ViewModels
                                         {
                                             // Show the toast dialog.
                                             ShowToastDialog.Invoke();
-                                        }));
+                                        }), DispatcherPriority.Send, ct);
 
                                         // Play the sound.
                                         alertSound.Play(settings.SoundFile);
