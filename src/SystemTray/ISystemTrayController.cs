@@ -35,7 +35,7 @@ namespace AspectAlarmNotifier.SystemTray
 
 
         /// <summary>
-        /// Background callback interval, in seconds.
+        /// Background callback interval, in milliseconds.
         /// </summary>
         int CallbackInterval { get; }
 
