@@ -11,8 +11,8 @@ namespace AspectAlarmNotifier.SystemTray
         [STAThread]
         static void Main()
         {
-            // Using the assembly's runtime GUID as a unique mutex name, see if an existing instance is running.
-            string assemblyGUIDString = System.Reflection.Assembly.GetExecutingAssembly().GetType().GUID.ToString();
+            // Using the GUID of this program's Program type as a unique mutex name, see if an existing instance is running.
+            string assemblyGUIDString = typeof(Program).GUID.ToString();
             bool createNew;
             using (Mutex mutex = new Mutex(false, assemblyGUIDString, out createNew))
             {
