@@ -137,7 +137,7 @@ namespace AspectAlarmNotifier.Controller
                 {
                     ipAddress = System.Net.IPAddress.Parse(target.HostName).ToString();
                 }
-                catch (Exception e1)
+                catch (Exception)
                 {
                     try
                     {
@@ -146,9 +146,9 @@ namespace AspectAlarmNotifier.Controller
                         {
                             throw new Exception("Host name did not resolve.");
                         }
-                        ipAddress = ips[0].ToString();
+                        ipAddress = ips[0];
                     }
-                    catch (Exception e2)
+                    catch (Exception)
                     {
                         return HTTPStatusEnum.DNSLookupError;
                     }
@@ -167,7 +167,7 @@ namespace AspectAlarmNotifier.Controller
                         credentialBuffer = new UTF8Encoding().GetBytes(target.User + ":" + encryption.Decrypt(target.Password));
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return HTTPStatusEnum.LoginFailed;
                 }
@@ -194,7 +194,7 @@ namespace AspectAlarmNotifier.Controller
                         stream.Write(dataBytes, 0, dataBytes.Length);
                     }
                 }
-                catch(Exception e)
+                catch (Exception)
                 {
                     return HTTPStatusEnum.RequestFailed;
                 }
@@ -215,7 +215,7 @@ namespace AspectAlarmNotifier.Controller
                         return HTTPStatusEnum.RequestFailed;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return HTTPStatusEnum.RequestFailed;
                 }
@@ -230,14 +230,14 @@ namespace AspectAlarmNotifier.Controller
                 {
                     alarmsFromAspect = ConvertAlarmStringToAlarmDataObjects(target, stringAlarms);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return HTTPStatusEnum.InvalidResponse;
                 }
 
                 return HTTPStatusEnum.OK;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return HTTPStatusEnum.RequestFailed;
             }
