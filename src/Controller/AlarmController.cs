@@ -90,7 +90,7 @@ namespace AspectAlarmNotifier.Controller
                                 }
                                 else
                                 {
-                                    UpdateFailureInfomration(target, status, dispatcher);
+                                    UpdateFailureInformation(target, status, dispatcher);
                                 }
                             }
                         }
@@ -176,10 +176,10 @@ namespace AspectAlarmNotifier.Controller
                 request.Headers.Add("Authorization", "Basic " + base64);
 
                 string cookieData = WebUtility.UrlEncode("{\"currentUser\":{\"username\":\"" + target.User + "\",\"authdata\":\"" + base64 + "\"},\"loggedIn\":true,\"lang\":\"en\" }");
-                CookieContainer cc = new CookieContainer();
-                Cookie c1 = new Cookie("global", cookieData);
-                cc.Add(new Uri(String.Format("http://{0}:{1}", target.HostName, target.Port)), c1);
-                request.CookieContainer = cc;
+                CookieContainer cookies = new CookieContainer();
+                Cookie cookie = new Cookie("global", cookieData);
+                cookies.Add(new Uri(String.Format("http://{0}:{1}", target.HostName, target.Port)), cookie);
+                request.CookieContainer = cookies;
 
                 request.Timeout = FileStorageSingletonBase<SettingsModel>.Instance.RequestTimeout * 1000;
 
@@ -384,14 +384,14 @@ namespace AspectAlarmNotifier.Controller
             }, DispatcherPriority.Send, _cancellation.Token);
         }
 
-        public void UpdateFailureInfomration(AspectTargetModel target, HTTPStatusEnum status, Dispatcher dispatcher)
+        public void UpdateFailureInformation(AspectTargetModel target, HTTPStatusEnum status, Dispatcher dispatcher)
         {
             lock (FileStorageSingletonBase<CommunicationFailuresModel>.Instance.CommunicationFailures)
             {
-                List<CommunicationFailureDataModel> single = FileStorageSingletonBase<CommunicationFailuresModel>.Instance.CommunicationFailures.ToList().FindAll(a => a.Target.Hash == target.Hash);
-                if (single.Count > 0)
+                List<CommunicationFailureDataModel> targetFailures = FileStorageSingletonBase<CommunicationFailuresModel>.Instance.CommunicationFailures.ToList().FindAll(a => a.Target.Hash == target.Hash);
+                if (targetFailures.Count > 0)
                 {
-                    foreach (var f in single)
+                    foreach (var f in targetFailures)
                     {
                         f.CommunicationFailureStatus = status;
                     }

@@ -13,9 +13,9 @@ namespace AspectAlarmNotifier.Helpers
 
       using (var transform = _algorithm.CreateEncryptor(_key, iv))
       {
-        var buf0 = Encoding.Unicode.GetBytes(text);
-        var buf1 = transform.TransformFinalBlock(buf0, 0, buf0.Length);
-        return Convert.ToBase64String(iv.Concat(buf1).ToArray());
+        var plainBytes = Encoding.Unicode.GetBytes(text);
+        var cipherBytes = transform.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+        return Convert.ToBase64String(iv.Concat(cipherBytes).ToArray());
       }
     }
 
@@ -23,12 +23,12 @@ namespace AspectAlarmNotifier.Helpers
     {
       var buf = Convert.FromBase64String(text);
       var iv = buf.Take(_IVLength).ToArray();
-      var buf1 = buf.Skip(_IVLength).ToArray();
+      var cipherBytes = buf.Skip(_IVLength).ToArray();
 
       using (var transform = _algorithm.CreateDecryptor(_key, iv))
       {
-        var buf2 = transform.TransformFinalBlock(buf1, 0, buf1.Length);
-        return Encoding.Unicode.GetString(buf2);
+        var plainBytes = transform.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
+        return Encoding.Unicode.GetString(plainBytes);
       }
     }
 

@@ -11,16 +11,16 @@ namespace AspectAlarmNotifier.Models
     {
         public AspectTargetModel Target { get; set; } = null;
 
-        private HTTPStatusEnum _communicationFalureStatus = HTTPStatusEnum.OK;
+        private HTTPStatusEnum _communicationFailureStatus = HTTPStatusEnum.OK;
         public HTTPStatusEnum CommunicationFailureStatus
         {
             get
             {
-                return _communicationFalureStatus;
+                return _communicationFailureStatus;
             }
             set
             {
-                _communicationFalureStatus = value;
+                _communicationFailureStatus = value;
                 OnPropertyChanged(nameof(CommunicationFailureStatus));
             }
         }

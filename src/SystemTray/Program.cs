@@ -12,9 +12,9 @@ namespace AspectAlarmNotifier.SystemTray
         static void Main()
         {
             // Using the GUID of this program's Program type as a unique mutex name, see if an existing instance is running.
-            string assemblyGUIDString = typeof(Program).GUID.ToString();
+            string mutexName = typeof(Program).GUID.ToString();
             bool createNew;
-            using (Mutex mutex = new Mutex(false, assemblyGUIDString, out createNew))
+            using (Mutex mutex = new Mutex(false, mutexName, out createNew))
             {
                 // If mutext exists, simply exit.
                 if (createNew == false) { return; }
