@@ -12,14 +12,14 @@ namespace AspectAlarmNotifier.Controls
 
     public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
     "Text", typeof(string), typeof(AudioFileChooser),
-    new FrameworkPropertyMetadata((string)null,
+    new FrameworkPropertyMetadata(null,
       FrameworkPropertyMetadataOptions.BindsTwoWayByDefault |
       FrameworkPropertyMetadataOptions.Journal)
   );
 
     public static readonly DependencyProperty FilterProperty = DependencyProperty.Register(
     "Filter", typeof(string), typeof(AudioFileChooser),
-    new FrameworkPropertyMetadata((string)null,
+    new FrameworkPropertyMetadata(null,
       FrameworkPropertyMetadataOptions.BindsTwoWayByDefault |
       FrameworkPropertyMetadataOptions.Journal)
   );

@@ -35,7 +35,7 @@ namespace AspectAlarmNotifier.Helpers
                 double delta = 1.0;
                 // Example: 1 / 0.5 × 0.01 = 0.02 per step, so about 50 steps of 10 ms, roughly
                 // half a second.
-                double stepSize = (delta * 1) / _fadeOutTime * 0.01;
+                double stepSize = delta / _fadeOutTime * 0.01;
 
                 // Start fading out.
                 while (delta >= 0)

@@ -360,7 +360,7 @@ namespace AspectAlarmNotifier.ViewModels
             });
 
             // Flag whether failures exist.
-            CommunicationFailuresExist = (CommunicationFailures.Count > 0) ? true : false;
+            CommunicationFailuresExist = CommunicationFailures.Count > 0;
         }
         #endregion
 
@@ -412,7 +412,7 @@ namespace AspectAlarmNotifier.ViewModels
             });
 
             // Flag whether alarms exist.
-            AlarmsExist = (Alarms.Count > 0) ? true : false;
+            AlarmsExist = Alarms.Count > 0;
         }
         #endregion
 
