@@ -44,7 +44,7 @@ namespace AspectAlarmNotifier.Controller
 
     public int CallbackInterval => 1000;
 
-    // > Called regularly while on the main (UI) thread
+    // Called regularly while on the main (UI) thread
 
     public void Callback(NotifyIcon notifyIcon)
     {

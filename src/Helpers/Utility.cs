@@ -18,7 +18,7 @@ namespace AspectAlarmNotifier.Helpers
 
       instance.Activate();
 
-      // > Can't reliably bring a window to the front. See http://www.codeproject.com/Articles/670373/Pop-up-a-WPF-application-window-from-a-Notificatio
+      // Can't reliably bring a window to the front. See http://www.codeproject.com/Articles/670373/Pop-up-a-WPF-application-window-from-a-Notificatio
 
       instance.Topmost = true;
 

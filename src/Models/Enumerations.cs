@@ -4,8 +4,8 @@ using AspectAlarmNotifier.Helpers;
 namespace AspectAlarmNotifier.Models
 {
     /// <summary>
-    /// Picks the direction of the priority filter; the shown code does not bear out whether equal
-    /// priorities pass.
+    /// Picks the direction of the priority filter; both are strict, so an alarm whose priority
+    /// equals the target's passes neither.
     /// </summary>
     [TypeConverter(typeof(EnumDescriptionTypeConverter))]
     public enum PriorityComparisonEnum

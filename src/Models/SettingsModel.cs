@@ -113,7 +113,7 @@ namespace AspectAlarmNotifier.Models
             }
         }
 
-        // Implement polling schedular.
+        // Polling schedule.
         public void ClearPollFlag()
         {
             LastPolled = 0;
